@@ -1,5 +1,5 @@
 using System;
-using PT.Common;
+using TORVOTEC.Common;
 
 namespace PT.Timing
 {

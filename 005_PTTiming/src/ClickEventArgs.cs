@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using PT.Common;
+using TORVOTEC.Common;
 
 namespace PT.Timing
 {
