@@ -180,6 +180,7 @@ namespace PT.UI.Windows {
             Tempo = InitialTempo;
 
             this.InitializeComponent();
+            this.PatternDropDown.ItemsSource = Rudiments.List;
         }
 
         #endregion
@@ -209,7 +210,7 @@ namespace PT.UI.Windows {
                 var midiStartTime = detector.TimeService.CalculateMidiTime(midiCaptureTime);
                 var noteStart = args.Note.AbsoluteTime - midiStartTime;
 
-                if (this.selectedPattern != null) {
+                if (this.selectedPattern != null && this.selectedPattern.Count > 0) {
 
                     // displayablePattern was already advanced at the last click, so the part being
                     // played is the one before it, wrapping to the last part from index 0.
