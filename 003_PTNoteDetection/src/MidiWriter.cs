@@ -19,7 +19,7 @@ namespace PT.NoteDetection
             track.Add(new TextEvent("PercussionToolkit", MetaEventType.SequenceTrackName, 0));
 
             track.Add(new TextEvent("Pad", MetaEventType.TrackInstrumentName, 0));
-            track.Add(new TimeSignatureEvent(4, 4, 24, 8, 0));
+            track.Add(new TimeSignatureEvent(0, 4, 2, 24, 8));
             // 60,000,000 / 90 gives 666,666 microseconds per quarter note.
             track.Add(new TempoEvent(GetMicrosecondsPerQuarterNoteFromTempo(90), 0));
 
