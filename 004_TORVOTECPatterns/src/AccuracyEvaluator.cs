@@ -20,8 +20,9 @@ namespace TORVOTEC.Patterns
         /// and the start of the note after it.
         /// </summary>
         public Tuple<Note, Rational, Rational> Evaluate(long eventTime, Pattern pattern) {
-            // Both times are cast to int, so values past int.MaxValue overflow.
-            var rationalTime = new Rational((int)eventTime, (int)QuarternotePeriod);
+            // Both times are cast to int, so values past int.MaxValue overflow. A quarter note is
+            // 1/4, as in the note durations, so one quarter-note period is a quarter of a whole.
+            var rationalTime = new Rational((int)eventTime, 4 * (int)QuarternotePeriod);
 
             // Hits past one repeat are wrapped back into the pattern by removing whole repeats.
             if (rationalTime.CompareTo(pattern.Duration) >= 0) {
@@ -35,15 +36,13 @@ namespace TORVOTEC.Patterns
             var minDistance = Rational.Abs(pattern.Duration);
             Note closestNote = null; ;
             foreach (var note in pattern) {
-                // closestNote is set before the break check, so on break it holds the note past
-                // the nearest one.
-                closestNote = note;
                 var nextDiff = diff - rationalTime;
                 // Note starts only grow, so once the distance grows, later notes cannot be closer;
                 // the loop stops there.
                 if (minDistance.CompareTo(Rational.Abs(nextDiff)) < 0) {
                     break;
                 }
+                closestNote = note;
                 minDifference = nextDiff;
                 minDistance = Rational.Abs(nextDiff);
                 diff += note.Duration;
