@@ -28,6 +28,10 @@ namespace PT.Tests
             Assert.True(new Rational(2, 6).CompareTo(new Rational(3, 8)) < 0);
             Assert.True(Rational.Quarter.CompareTo(Rational.Eight) > 0);
             Assert.True(new Rational(-1, 4).CompareTo(new Rational(-1, 8)) < 0);
+            // Division by a negative value leaves the sign in the denominator.
+            Assert.True((new Rational(3, 1) / new Rational(-2, 1)).CompareTo(Rational.Zero) < 0);
+            Assert.True(new Rational(1, -4).CompareTo(new Rational(1, 6)) < 0);
+            Assert.True(new Rational(1, -2).CompareTo(new Rational(3, -2)) > 0);
             Assert.Equal(new Rational(1, 2), new Rational(2, 4));
             Assert.Equal(new Rational(1, 2).GetHashCode(), new Rational(2, 4).GetHashCode());
             Assert.NotEqual(new Rational(1, 2), new Rational(2, 3));

@@ -111,6 +111,10 @@ namespace TORVOTEC.Common
 
         public int CompareTo(Rational other)
         {
+            // The branches below assume positive denominators, so a negative denominator moves its
+            // sign to the numerator first: 3/-2 is compared as -3/2.
+            if (this.Denominator < 0) return new Rational(-Numerator, -Denominator).CompareTo(other);
+            if (other.Denominator < 0) return CompareTo(new Rational(-other.Numerator, -other.Denominator));
             // With equal numerators, a larger denominator means a smaller positive value, hence
             // the sign flip. For example, 1/4 compares greater than 1/8.
             if (this.Numerator == other.Numerator) return -Math.Sign(this.Numerator) * this.Denominator.CompareTo(other.Denominator);
