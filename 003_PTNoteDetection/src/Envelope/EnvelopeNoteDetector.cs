@@ -79,7 +79,7 @@ namespace PT.NoteDetection.Envelope
             variance = new MovingAverage(new RectangularWindowFunction<float>(CalculateWindowWidthSamples(GlobalWindowWidth)), SampleOperation.Identity);
 
             this.SensitivityThreshold = 1.4f;
-            this.noteOnTime = -1;
+            this.noteOnTime = noteOffTime = -1;
         }
 
         public IList<NoteEvent> Read()

@@ -55,9 +55,9 @@ namespace PT.NoteDetection.Wave
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            this.buf.Write(buffer, offset, count);
-            // Length counts every byte written since the last Reset, not the bytes currently held.
-            this.totalBytes += count;
+            // Length counts every byte the buffer accepted since the last Reset, not the bytes
+            // currently held; bytes that do not fit in a full buffer are dropped and not counted.
+            this.totalBytes += this.buf.Write(buffer, offset, count);
         }
 
         public override int Read(byte[] buffer, int offset, int count)

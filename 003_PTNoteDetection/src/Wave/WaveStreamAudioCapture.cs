@@ -23,7 +23,8 @@ namespace PT.NoteDetection.Wave
 
         /// <summary>
         /// Runs synchronously and returns only after the whole stream has gone to Output in
-        /// 1024-byte (256-sample) chunks, raising NewData per chunk. Output must be set beforehand.
+        /// 1024-byte (256-sample) chunks, raising NewData per chunk, or after a NewData handler
+        /// calls Stop. Output must be set beforehand.
         /// </summary>
         public override void Start()
         {
@@ -31,7 +32,7 @@ namespace PT.NoteDetection.Wave
             var buffer = new byte[ReadBufferSize];
 
             int byteCount;
-            while ((byteCount = reader.Read(buffer, 0, ReadBufferSize)) > 0)
+            while (IsCapturing && (byteCount = reader.Read(buffer, 0, ReadBufferSize)) > 0)
             {
                 Output.Write(buffer, 0, byteCount);
                 OnNewData();
