@@ -34,7 +34,12 @@ namespace PT.UI.Console
                 }
                 else if (arg == "-t")
                 {
-                    tempo = Int32.Parse(args[i + 1]);
+                    // A tempo that is not a whole number leaves no input, so the usage text is shown.
+                    if (!Int32.TryParse(args[i + 1], out tempo))
+                    {
+                        inputPath = string.Empty;
+                        break;
+                    }
                     i++;
                 }
             }
