@@ -32,13 +32,12 @@ namespace PT.Timing
             get
             {
                 long timerTicks = Stopwatch.GetTimestamp();
-                // Converts the elapsed Stopwatch ticks to whole seconds; integer division drops
-                // any fraction, so the result is only second-accurate.
-                long ticksDifference = (timerTicks - ClickTimeTicks) / Stopwatch.Frequency;
+                // Converts the elapsed Stopwatch ticks to seconds, keeping the fraction.
+                double ticksDifference = (double)(timerTicks - ClickTimeTicks) / Stopwatch.Frequency;
                 // Subtracting the elapsed seconds from the current wall-clock time maps the
                 // Stopwatch timestamp onto a DateTime, so the value changes each time the property
                 // is read.
-                return DateTime.Now.Subtract(new TimeSpan(0, 0, (int)ticksDifference));
+                return DateTime.Now.Subtract(TimeSpan.FromSeconds(ticksDifference));
             }
         }
 
