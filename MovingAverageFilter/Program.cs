@@ -276,10 +276,10 @@ namespace MovingAverageFilter
     {
         #region Backing Fields
 
-        private readonly short[] s;
+        private readonly short[] samples;
         private readonly int half;
-        private int ai;
-        private int ri;
+        private int addIndex;
+        private int removeIndex;
 
         #endregion
 
@@ -287,8 +287,8 @@ namespace MovingAverageFilter
 
         public SampleWindow(int windowWidth)
         {
-            s = new short[windowWidth];
-            Sum = ai = ri = 0;
+            samples = new short[windowWidth];
+            Sum = addIndex = removeIndex = 0;
             SampleCount = 0;
 
             // Output starts once more than half a window has been added, so each average is
@@ -310,7 +310,7 @@ namespace MovingAverageFilter
         /// </summary>
         public short Average => SampleCount != 0 ? (short) (Sum/SampleCount) : (short) 0;
 
-        public bool IsFull => SampleCount == s.Length;
+        public bool IsFull => SampleCount == samples.Length;
 
         public bool IsEmpty => SampleCount == 0;
 
@@ -328,9 +328,9 @@ namespace MovingAverageFilter
             // Stores the energy, sample squared and scaled by short.MaxValue, so the result stays
             // in 0..32768. For example, 16384 gives 16384*16384/32767 = 8192. Only -32768 reaches
             // 32768, which the unchecked cast turns into -32768.
-            Sum += s[ai] = unchecked((short) ((sample*sample)/short.MaxValue));
-            ai++;
-            ai %= s.Length;
+            Sum += samples[addIndex] = unchecked((short) ((sample*sample)/short.MaxValue));
+            addIndex++;
+            addIndex %= samples.Length;
 
             SampleCount++;
         }
@@ -340,9 +340,9 @@ namespace MovingAverageFilter
             if (IsEmpty)
                 throw new InvalidOperationException("Collection is empty.");
 
-            Sum -= s[ri];
-            ri++;
-            ri %= s.Length;
+            Sum -= samples[removeIndex];
+            removeIndex++;
+            removeIndex %= samples.Length;
 
             SampleCount--;
         }

@@ -33,14 +33,14 @@ namespace PT.NoteDetection
         {
             // Everything must be wired before Capture.Start. A stream capture processes the whole
             // input inside Start, so all notes are raised before IsRunning is set.
-            InitializeComponenets();
+            InitializeComponents();
             Capture.Start();
             // Stopwatch ticks, not TimeSpan ticks.
             StartCaptureTimestamp = Stopwatch.GetTimestamp();
             IsRunning = true;
         }
 
-        public void InitializeComponenets()
+        public void InitializeComponents()
         {
             if (buffer == null)
             {

@@ -13,8 +13,8 @@ namespace PT.NoteDetection
         /// </summary>
         public static void CreateMidiFile(string fileName, IList<NoteOnEvent> notes)
         {
-            var t = new MidiEventCollection((int)MidiFormatType.Type0, TicksPerQuarterNote);
-            IList<MidiEvent> track = t.AddTrack();
+            var events = new MidiEventCollection((int)MidiFormatType.Type0, TicksPerQuarterNote);
+            IList<MidiEvent> track = events.AddTrack();
 
             track.Add(new TextEvent("PercussionToolkit", MetaEventType.SequenceTrackName, 0));
 
@@ -23,18 +23,18 @@ namespace PT.NoteDetection
             // 60,000,000 / 90 gives 666,666 microseconds per quarter note.
             track.Add(new TempoEvent(GetMicrosecondsPerQuarterNoteFromTempo(90), 0));
 
-            foreach (NoteOnEvent t1 in notes)
+            foreach (NoteOnEvent note in notes)
             {
-                track.Add(t1);
+                track.Add(note);
                 // OffEvent lies at the note's time plus its duration.
-                track.Add(t1.OffEvent);
+                track.Add(note.OffEvent);
             }
 
             long endTime = notes.Count == 0 ? 0 : track[track.Count - 1].AbsoluteTime;
 
             track.Add(new MetaEvent(MetaEventType.EndTrack, 0, endTime));
 
-            MidiFile.Export(fileName, t);
+            MidiFile.Export(fileName, events);
         }
 
 

@@ -23,8 +23,8 @@ namespace PT.Timing
             public long LastBarStartTime { get; set; }
         }
 
-        private readonly Timer t;
-        private readonly TimingState s;
+        private readonly Timer timer;
+        private readonly TimingState state;
         private readonly ClickList clicks;
 
         public int Tempo { get; set; }
@@ -34,7 +34,7 @@ namespace PT.Timing
         {
             get
             {
-                return s;
+                return state;
             }
         }
 
@@ -66,11 +66,11 @@ namespace PT.Timing
 
             clicks = ClickList.BuildDefaultClickList();
 
-            s = new TimingState();
+            state = new TimingState();
             // Period 1 makes the tick fire about once per unit, so clicks are checked far more
             // often than they fall due.
-            t = new Timer {Mode = TimerMode.Periodic, Resolution = 1, Period = 1};
-            t.Tick += TimerOnTick;
+            timer = new Timer {Mode = TimerMode.Periodic, Resolution = 1, Period = 1};
+            timer.Tick += TimerOnTick;
         }
 
         #endregion Constructors
@@ -86,9 +86,9 @@ namespace PT.Timing
                     return 0;
                 }
 
-                // This is one beat in Stopwatch ticks, not seconds. For example, at 120 bpm and a
-                // frequency of 10,000,000 it is 5,000,000.
-                long secondsPerBar = 60 * Stopwatch.Frequency / Tempo;
+                // This is one beat in Stopwatch ticks. For example, at 120 bpm and a frequency of
+                // 10,000,000 it is 5,000,000.
+                long ticksPerBeat = 60 * Stopwatch.Frequency / Tempo;
 
                 // We need to normalize the time-signature to quarter notes (x/4).
                 Rational normalized = Rational.Divide(TimeSignature, Rational.Quarter);
@@ -96,7 +96,7 @@ namespace PT.Timing
 
                 // For example, 3/4 divided by 1/4 gives 3, so a bar is three beats. 6/8 gives 3/2,
                 // or one and a half beats.
-                return secondsPerBar*normalized.Numerator/normalized.Denominator;
+                return ticksPerBeat*normalized.Numerator/normalized.Denominator;
             }
         }
 
@@ -110,16 +110,16 @@ namespace PT.Timing
         public void Start()
         {
             // Both timestamps start at the same instant, so the first tick measures from Start.
-            s.Time = s.LastCalcTime = Stopwatch.GetTimestamp();
+            state.Time = state.LastCalcTime = Stopwatch.GetTimestamp();
 
             foreach (Click c in clicks)
             {
                 // Sets each click one tick before now. This is non-negative, so CalcClick takes
                 // the interval path rather than the LastClickTime < 0 path.
-                c.LastClickTime = s.Time - 1;
+                c.LastClickTime = state.Time - 1;
             }
 
-            t.Start();
+            timer.Start();
             IsRunning = true;
         }
 
@@ -128,13 +128,13 @@ namespace PT.Timing
         /// </summary>
         public void Stop()
         {
-            t.Stop();
+            timer.Stop();
             IsRunning = false;
         }
 
         private void TimerOnTick(object sender, EventArgs e)
         {
-            s.Time = Stopwatch.GetTimestamp();
+            state.Time = Stopwatch.GetTimestamp();
 
             // Scan list for first Click that has run.
             // if more than 1 is found, its a dupe, and we don't care.
@@ -158,11 +158,11 @@ namespace PT.Timing
             }
 
             // Updated before the event is raised, so handlers see this tick as processed.
-            s.LastCalcTime = s.Time;
+            state.LastCalcTime = state.Time;
 
             if (duplicateClick != null)
             {
-                OnClick(duplicateClick, duplicateResult, s.Time);
+                OnClick(duplicateClick, duplicateResult, state.Time);
             }
         }
 

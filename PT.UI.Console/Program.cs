@@ -74,17 +74,17 @@ namespace PT.UI.Console
         static void AnalyzeFile(string inputPath, string outputPath, bool appendToOutput, int tempo)
         {
             using (FileStream fs = new FileStream(inputPath, FileMode.Open, FileAccess.Read))
-            using (StreamWriter sr = new StreamWriter(outputPath, appendToOutput))
+            using (StreamWriter writer = new StreamWriter(outputPath, appendToOutput))
             {
                 DetectionController dc = new DetectionController();
                 dc.Capture = new PT.NoteDetection.Wave.WaveStreamAudioCapture(fs);
-                dc.InitializeComponenets();
+                dc.InitializeComponents();
                 dc.Tempo = tempo;
 
-                sr.WriteLine("Analyzing file: \"{0}\"", inputPath);
-                sr.WriteLine("Detector: {0}", dc.Detector);
-                sr.WriteLine("Tempo: {0}", dc.Tempo);
-                sr.WriteLine("t - Time (ms), v - Velocity (0..127)");
+                writer.WriteLine("Analyzing file: \"{0}\"", inputPath);
+                writer.WriteLine("Detector: {0}", dc.Detector);
+                writer.WriteLine("Tempo: {0}", dc.Tempo);
+                writer.WriteLine("t - Time (ms), v - Velocity (0..127)");
 
                 // Subscribed before Start so no note is missed; the writer stays open until Start
                 // returns.
@@ -100,7 +100,7 @@ namespace PT.UI.Console
 
 						// Time in milliseconds right-aligned to 13 characters, velocity to 3, so
 						// the columns line up.
-						sr.WriteLine("{0, 13}, {1, 3}", (long)time.TotalMilliseconds, vel);
+						writer.WriteLine("{0, 13}, {1, 3}", (long)time.TotalMilliseconds, vel);
 					}
                 };
 

@@ -43,7 +43,7 @@ namespace PT.UI.Windows {
         /// <summary>
         /// Models a metronome
         /// </summary>
-        private readonly Metronome m;
+        private readonly Metronome metronome;
 
         /// <summary>
         /// Drives the sweeping the metronome hand
@@ -116,7 +116,7 @@ namespace PT.UI.Windows {
 
         public int Tempo {
             get {
-                return this.m.Tempo;
+                return this.metronome.Tempo;
             }
 
             set {
@@ -128,7 +128,7 @@ namespace PT.UI.Windows {
                 this.fromAnimation.Duration = interval;
                 this.toAnimation.Duration = interval;
 
-                this.m.Tempo = tempo;
+                this.metronome.Tempo = tempo;
 
                 this.detector.Tempo = tempo;
 
@@ -144,8 +144,8 @@ namespace PT.UI.Windows {
         /// Initializes a new instance of the MainWindow class
         /// </summary>
         public MainWindow() {
-            this.m = new Metronome();
-            this.m.Click += MetronomeOnClick;
+            this.metronome = new Metronome();
+            this.metronome.Click += MetronomeOnClick;
 
             this.Closed += MainWindowOnClosed;
 
@@ -199,7 +199,7 @@ namespace PT.UI.Windows {
             // Velocity 0..127 scaled to 0..1; 127 gives 1.0.
             var normalizedVelocity = args.Note.Velocity / 127.0;
             DisplayNoteVelocityIndicator(normalizedVelocity);
-            if (this.m.IsRunning && this.lastQuarterNoteTimestamp.HasValue && this.detector.StartCaptureTimestamp != null) {
+            if (this.metronome.IsRunning && this.lastQuarterNoteTimestamp.HasValue && this.detector.StartCaptureTimestamp != null) {
                 // Converts the Stopwatch tick difference to TimeSpan ticks; multiplying before
                 // dividing keeps sub-tick precision. With Frequency 3,000,000 and a difference of
                 // 1,500,000, that is 0.5 s, or 5,000,000 ticks.
@@ -524,8 +524,8 @@ namespace PT.UI.Windows {
                 this.playback = null;
             }
 
-            if (this.m != null) {
-                this.m.Stop();
+            if (this.metronome != null) {
+                this.metronome.Stop();
             }
 
             if (this.detector != null) {
@@ -546,7 +546,7 @@ namespace PT.UI.Windows {
         }
 
         private void MetronomeControlButtonOnClick(object sender, RoutedEventArgs e) {
-            if (!this.m.IsRunning) {
+            if (!this.metronome.IsRunning) {
                 this.MetronomeControlButton.Content = "Stop";
                 // A fresh WaveOut is made per start and disposed on stop; DesiredLatency is in
                 // milliseconds.
@@ -557,10 +557,10 @@ namespace PT.UI.Windows {
                 this.playback.Init(this.toneGenerator);
                 this.playback.Play();
                 // Playback runs before the metronome starts, so the first click has an output.
-                this.m.Start();
+                this.metronome.Start();
             }
             else {
-                this.m.Stop();
+                this.metronome.Stop();
                 // Resets the direction so the next start begins with a sweep from FromAngle.
                 this.isAnimatingTo = false;
                 this.MetronomeControlButton.Content = "Start";
@@ -592,7 +592,7 @@ namespace PT.UI.Windows {
         /// Prepares the metronome to start animating
         /// </summary>
         private void MetronomeControlButtonOnMouseEnter(object sender, MouseEventArgs e) {
-            if (this.m.IsRunning) {
+            if (this.metronome.IsRunning) {
                 return;
             }
 
@@ -605,7 +605,7 @@ namespace PT.UI.Windows {
         /// Cancels the preparation of the metronome to start animating
         /// </summary>
         private void MetronomeControlButtonOnMouseLeave(object sender, MouseEventArgs e) {
-            if (this.m.IsRunning) {
+            if (this.metronome.IsRunning) {
                 return;
             }
 

@@ -173,7 +173,7 @@ namespace TORVOTEC.Common
         {
             get { return new Rational(1, 4); }
         }
-        public static Rational Eight
+        public static Rational Eighth
         {
             get { return new Rational(1, 8); }
         }
@@ -188,7 +188,7 @@ namespace TORVOTEC.Common
             get { return new Rational(1, 32); }
         }
 
-        public static Rational EightTriplet
+        public static Rational EighthTriplet
         {
             // A triplet is two thirds of the plain length: 1/12 is 2/3 of 1/8.
             get { return new Rational(1, 12); }

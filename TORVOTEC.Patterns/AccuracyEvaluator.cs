@@ -27,8 +27,8 @@ namespace TORVOTEC.Patterns
             // Hits past one repeat are wrapped back into the pattern by removing whole repeats.
             if (rationalTime.CompareTo(pattern.Duration) >= 0) {
                 var repetition = rationalTime / pattern.Duration;
-                var integerRepeition = repetition.Floor();
-                rationalTime -= new Rational(pattern.Duration.Numerator * integerRepeition, pattern.Duration.Denominator);
+                var integerRepetition = repetition.Floor();
+                rationalTime -= new Rational(pattern.Duration.Numerator * integerRepetition, pattern.Duration.Denominator);
             }
 
             var minDifference = pattern.Duration;

@@ -129,14 +129,14 @@ namespace TORVOTEC.Patterns
 
         public bool Remove(Note item)
         {
-            var retV = notes.Remove(item);
+            var removed = notes.Remove(item);
             // Duration is subtracted only when a note was actually removed, so a failed Remove
             // leaves it unchanged.
-            if (retV)
+            if (removed)
             {
                 Duration = Rational.Subtract(Duration, item.Duration);
             }
-            return retV;
+            return removed;
         }
 
         #endregion

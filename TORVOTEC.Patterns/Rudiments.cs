@@ -54,14 +54,14 @@ namespace TORVOTEC.Patterns
             var Pattern8thRight = new Note
             {
                 Name = "R",
-                Duration = Rational.Eight,
+                Duration = Rational.Eighth,
                 Velocity = StrokeVelocity.Normal
             };
 
             var Pattern8thLeft = new Note
             {
                 Name = "L",
-                Duration = Rational.Eight,
+                Duration = Rational.Eighth,
                 Velocity = StrokeVelocity.Normal
             };
 
@@ -96,14 +96,14 @@ namespace TORVOTEC.Patterns
             var Pattern8thTripletRight = new Note
             {
                 Name = "R",
-                Duration = Rational.EightTriplet,
+                Duration = Rational.EighthTriplet,
                 Velocity = StrokeVelocity.Normal
             };
 
             var Pattern8thTripletLeft = new Note
             {
                 Name = "L",
-                Duration = Rational.EightTriplet,
+                Duration = Rational.EighthTriplet,
                 Velocity = StrokeVelocity.Normal
             };
 

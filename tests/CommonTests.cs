@@ -26,7 +26,7 @@ namespace PT.Tests
         {
             Assert.True(Rational.Quarter.CompareTo(new Rational(1, 6)) > 0);
             Assert.True(new Rational(2, 6).CompareTo(new Rational(3, 8)) < 0);
-            Assert.True(Rational.Quarter.CompareTo(Rational.Eight) > 0);
+            Assert.True(Rational.Quarter.CompareTo(Rational.Eighth) > 0);
             Assert.True(new Rational(-1, 4).CompareTo(new Rational(-1, 8)) < 0);
             // Division by a negative value leaves the sign in the denominator.
             Assert.True((new Rational(3, 1) / new Rational(-2, 1)).CompareTo(Rational.Zero) < 0);

@@ -36,12 +36,12 @@ namespace PT.Tests
         [Fact]
         public void PatternKeepsItsDuration()
         {
-            var pattern = new Pattern {Stroke("R", Rational.Quarter), Stroke("L", Rational.Eight)};
+            var pattern = new Pattern {Stroke("R", Rational.Quarter), Stroke("L", Rational.Eighth)};
             Assert.Equal(new Rational(3, 8), pattern.Duration);
 
             Assert.True(pattern.Remove(Stroke("R", Rational.Quarter)));
             Assert.False(pattern.Remove(Stroke("R", Rational.Sixteenth)));
-            Assert.Equal(Rational.Eight, pattern.Duration);
+            Assert.Equal(Rational.Eighth, pattern.Duration);
 
             pattern.Clear();
             Assert.Empty(pattern);
@@ -58,7 +58,7 @@ namespace PT.Tests
             Assert.Equal(new[] {4, 4}, Rudiments.SingleParadiddle.Split(Rational.Quarter).Select(p => p.Count));
 
             // Three eighths need two repeats to fill three quarter-note parts.
-            var dotted = new Pattern {Stroke("R", Rational.Quarter), Stroke("L", Rational.Eight)};
+            var dotted = new Pattern {Stroke("R", Rational.Quarter), Stroke("L", Rational.Eighth)};
             Assert.Equal(3, dotted.PatternParts(Rational.Quarter));
             Assert.Equal(new[] {1, 2, 1}, dotted.Split(Rational.Quarter).Select(p => p.Count));
         }

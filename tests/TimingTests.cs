@@ -46,7 +46,7 @@ namespace PT.Tests
         [Fact]
         public void ClickTakesUnitNoteValuesOnly()
         {
-            Assert.Equal(new Rational(1, 8), new Click(Rational.Eight).NoteDuration);
+            Assert.Equal(new Rational(1, 8), new Click(Rational.Eighth).NoteDuration);
             Assert.Throws<NotSupportedException>(() => new Click(new Rational(3, 8)));
         }
 

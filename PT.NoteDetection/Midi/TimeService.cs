@@ -71,10 +71,10 @@ namespace PT.NoteDetection.Midi
             get { return CalculateNoteDuration(1, 16); }
         }
 
-        public int CalculateNoteDuration(int numerator, int denumerator)
+        public int CalculateNoteDuration(int numerator, int denominator)
         {
             // A whole note is 4 quarters, or 1920 ticks. So 1/16 gives 120 and 3/8 gives 720.
-            return (4*TicksPerQuarterNote*numerator)/denumerator;
+            return (4*TicksPerQuarterNote*numerator)/denominator;
         }
     }
 }

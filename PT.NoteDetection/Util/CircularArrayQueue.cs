@@ -10,26 +10,26 @@ namespace PT.NoteDetection.Util
     /// </summary>
     public class CircularArrayQueue<T> : IEnumerable<T>
     {
-        private readonly T[] s;
-        private int ai; // Add index
-        private int ri; // Read index
+        private readonly T[] items;
+        private int addIndex;
+        private int readIndex;
 
         public CircularArrayQueue(int capacity)
         {
-            s = new T[capacity];
-            Count = ai = ri = 0;
+            items = new T[capacity];
+            Count = addIndex = readIndex = 0;
         }
 
         public int Count { get; private set; }
 
         public int Capacity
         {
-            get { return s.Length; }
+            get { return items.Length; }
         }
 
         public bool IsFull
         {
-            get { return Count == s.Length; }
+            get { return Count == items.Length; }
         }
 
         public bool IsEmpty
@@ -41,9 +41,9 @@ namespace PT.NoteDetection.Util
         {
             // Dropping the oldest item first keeps Count at or below Capacity.
             if (IsFull) Remove();
-            s[ai] = sample;
-            ++ai;
-            ai %= s.Length;
+            items[addIndex] = sample;
+            ++addIndex;
+            addIndex %= items.Length;
             ++Count;
         }
 
@@ -53,8 +53,8 @@ namespace PT.NoteDetection.Util
 
             // Only the read index moves. The old slot keeps its value until the add index reaches
             // it.
-            ++ri;
-            ri %= s.Length;
+            ++readIndex;
+            readIndex %= items.Length;
 
             --Count;
         }
@@ -68,14 +68,14 @@ namespace PT.NoteDetection.Util
 
                 // Logical index 0 is the oldest item, and the position wraps past the end of the
                 // array.
-                return s[(ri + index) % s.Length];
+                return items[(readIndex + index) % items.Length];
             }
         }
 
         public IEnumerator<T> GetEnumerator()
         {
             for (int i = 0; i < Count; ++i )
-                yield return s[(ri + i) % s.Length];
+                yield return items[(readIndex + i) % items.Length];
         }
 
         IEnumerator IEnumerable.GetEnumerator()

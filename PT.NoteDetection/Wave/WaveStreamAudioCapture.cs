@@ -16,8 +16,8 @@ namespace PT.NoteDetection.Wave
             reader = new WaveFileReader(waveFile);
             // Any sample rate is accepted, but the stream must be mono 32-bit float, the only
             // layout the detector reads.
-            var requredFormat = WaveFormat.CreateIeeeFloatWaveFormat(reader.WaveFormat.SampleRate, 1);
-            if (!reader.WaveFormat.Equals(requredFormat))
+            var requiredFormat = WaveFormat.CreateIeeeFloatWaveFormat(reader.WaveFormat.SampleRate, 1);
+            if (!reader.WaveFormat.Equals(requiredFormat))
                 throw new System.ArgumentException("Input WAV stream must be a mono (single channel) 32-bit IEEE float encoded stream.");
         }
 
