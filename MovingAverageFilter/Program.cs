@@ -136,7 +136,7 @@ namespace MovingAverageFilter
                     {
                         // Write data to outputs
                         if (localRead > 0) wfwLocalEnergy.WriteData(localBuffer, 0, localRead);
-                        if (instantRead > 0) wfwInstantEnergy.WriteData(instantBuffer, 0, (instantRead));
+                        if (instantRead > 0) wfwInstantEnergy.WriteData(instantBuffer, 0, instantRead);
                     }
                 }
             }

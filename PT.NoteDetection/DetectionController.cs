@@ -59,7 +59,7 @@ namespace PT.NoteDetection
             // Created only once, so its window widths keep the tempo in force at the first start.
             // Later Tempo changes alter note timing only.
             if (Detector == null)
-                Detector = new EnvelopeNoteDetector(buffer, TimeService = TimeService);
+                Detector = new EnvelopeNoteDetector(buffer, TimeService);
         }
 
         public void Stop()

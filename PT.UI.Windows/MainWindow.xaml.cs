@@ -11,6 +11,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using NAudio.Wave;
 using PT.NoteDetection;
+using PT.NoteDetection.Midi;
 using TORVOTEC.Patterns;
 using TORVOTEC.Common;
 using PT.Timing;
@@ -174,7 +175,7 @@ namespace PT.UI.Windows {
             this.toneGenerator = ToneGenerator.CreateQuarterNoteToneGenerator();
             this.detector = new DetectionController();
             this.detector.NoteDetected += DetectorOnNoteDetected;
-            this.accuracyEvaluator = new AccuracyEvaluator(480L);
+            this.accuracyEvaluator = new AccuracyEvaluator(TimeService.TicksPerQuarterNote);
             // The setter touches the animations, the metronome and the detector, so it must run
             // after they are created.
             Tempo = InitialTempo;
@@ -221,14 +222,14 @@ namespace PT.UI.Windows {
 
                     // 480 units stand for one quarter, matching the evaluator; part 2 with
                     // noteStart 120 gives 1080 from the pattern start.
-                    var absoluteTime = currentPatternPart * 480 + noteStart;
+                    var absoluteTime = currentPatternPart * TimeService.TicksPerQuarterNote + noteStart;
                     var evaluation = this.accuracyEvaluator.Evaluate(absoluteTime, this.selectedPattern);
                     DisplayNoteAccuracyIndicator(evaluation.Item2);
                 }
 
                 // 480 units span the 80° sweep; a note 240 units from the click lands 40° in. The
                 // sign is dropped, so early and late notes sit at the same distance.
-                var noteOffset = Math.Abs(noteStart) * (ToAngle - FromAngle) / 480.0;
+                var noteOffset = Math.Abs(noteStart) * (ToAngle - FromAngle) / TimeService.TicksPerQuarterNote;
                 // isAnimatingTo is true while the hand moves from FromAngle toward ToAngle, since
                 // it is flipped right after the sweep starts.
                 var endAngle = this.isAnimatingTo ? FromAngle + noteOffset : ToAngle - noteOffset;
@@ -285,7 +286,7 @@ namespace PT.UI.Windows {
             var indicator = CreateNoteIndicator(angle, 6, 12, intensity);
 
             // AutoReverse fades the dot in and back out before Completed removes it.
-            var animation = new DoubleAnimation(0.1, 1, new Duration(TempoMath.CalculatePeriod((int) (2 * Tempo)))) {
+            var animation = new DoubleAnimation(0.1, 1, new Duration(TempoMath.CalculatePeriod(2 * Tempo))) {
                 AutoReverse = true,
                 EasingFunction = new PowerEase { EasingMode = EasingMode.EaseOut }
             };
@@ -484,8 +485,6 @@ namespace PT.UI.Windows {
         /// Sets the tempo from the interval between two taps
         /// </summary>
         private void TapTempoOnMouseDown(object sender, MouseButtonEventArgs e) {
-            const long min = MinTempo;
-            const long max = MaxTempo;
             // Note that 60s per min, and Stopwatch has ticks per second
             const long secPerMin = 60;
 
@@ -499,7 +498,7 @@ namespace PT.UI.Windows {
 
                 // Taps outside 50..250 are ignored, but the tap still becomes the new start, so
                 // after a long pause the next tap measures afresh.
-                if (min <= tempo && tempo <= max) {
+                if (MinTempo <= tempo && tempo <= MaxTempo) {
                     Tempo = tempo;
                 }
             }
@@ -551,7 +550,7 @@ namespace PT.UI.Windows {
                 // A fresh WaveOut is made per start and disposed on stop; DesiredLatency is in
                 // milliseconds.
                 this.playback = new WaveOut {
-                    DesiredLatency = MinTempo
+                    DesiredLatency = 50
                 };
 
                 this.playback.Init(this.toneGenerator);
@@ -575,7 +574,7 @@ namespace PT.UI.Windows {
         /// </summary>
         private void TempoIncreaseButtonOnClick(object sender, RoutedEventArgs e) {
             // If ctrl is down, increase by 10
-            var count = (Keyboard.IsKeyDown(Key.RightCtrl) || Keyboard.IsKeyDown(Key.LeftCtrl)) ? ToneLength : 1;
+            var count = (Keyboard.IsKeyDown(Key.RightCtrl) || Keyboard.IsKeyDown(Key.LeftCtrl)) ? 10 : 1;
             Tempo += count;
         }
 
@@ -584,7 +583,7 @@ namespace PT.UI.Windows {
         /// </summary>
         private void TempoDecreaseButtonOnClick(object sender, RoutedEventArgs e) {
             // If ctrl is down, decrease by 10
-            var count = (Keyboard.IsKeyDown(Key.RightCtrl) || Keyboard.IsKeyDown(Key.LeftCtrl)) ? ToneLength : 1;
+            var count = (Keyboard.IsKeyDown(Key.RightCtrl) || Keyboard.IsKeyDown(Key.LeftCtrl)) ? 10 : 1;
             Tempo -= count;
         }
 

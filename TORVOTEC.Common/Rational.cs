@@ -67,7 +67,7 @@ namespace TORVOTEC.Common
         /// </summary>
         public Rational Reduce()
         {
-            var gcd = (Int32)MathEx.GreatestCommonDivisor(Numerator, Denominator);
+            var gcd = MathEx.GreatestCommonDivisor(Numerator, Denominator);
             Numerator /= gcd;
             Denominator /= gcd;
             return this;
@@ -83,7 +83,7 @@ namespace TORVOTEC.Common
 
         public static Rational Reduce(Rational a)
         {
-            var gcd = (Int32)MathEx.GreatestCommonDivisor(a.Numerator, a.Denominator);
+            var gcd = MathEx.GreatestCommonDivisor(a.Numerator, a.Denominator);
             return new Rational(a.Numerator / gcd, a.Denominator / gcd).Reduce();
         }
 

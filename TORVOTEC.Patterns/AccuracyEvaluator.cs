@@ -34,7 +34,7 @@ namespace TORVOTEC.Patterns
             var minDifference = pattern.Duration;
             var diff = Rational.Zero;
             var minDistance = Rational.Abs(pattern.Duration);
-            Note closestNote = null; ;
+            Note closestNote = null;
             foreach (var note in pattern) {
                 var nextDiff = diff - rationalTime;
                 // Note starts only grow, so once the distance grows, later notes cannot be closer;

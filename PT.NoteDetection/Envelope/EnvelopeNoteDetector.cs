@@ -191,7 +191,7 @@ namespace PT.NoteDetection.Envelope
             var samples = (int) (format.SampleRate*seconds);
             if(samples < 1)
                 throw new ArgumentException(string.Format("A window width of {0} s would result in a window width of 0 samples", seconds));
-            return (int)(format.SampleRate * seconds);
+            return samples;
         }
 
         public override string ToString()

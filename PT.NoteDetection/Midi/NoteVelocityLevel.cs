@@ -5,8 +5,8 @@ namespace PT.NoteDetection.Midi
     /// </summary>
     public enum NoteVelocityLevel
     {
-        Ghost = (byte) (40), 
-        Normal = (byte) (80),
-        Accent = (byte) (100), 
+        Ghost = 40, 
+        Normal = 80,
+        Accent = 100, 
     }
 }

@@ -10,7 +10,7 @@ namespace PT.NoteDetection.Midi
         /// <summary>
         /// TimeSpan ticks of 100 ns, not MIDI ticks.
         /// </summary>
-        public const long TicksPerSecond = 10000000; // 10 000 000 ticks per second
+        public const long TicksPerSecond = TimeSpan.TicksPerSecond;
 
 
         public int Tempo

@@ -14,7 +14,7 @@ namespace PT.Timing.Timing
 
         ///<summary>Periodic</summary>
         Periodic = 1,
-    } ;
+    }
 
     /// <summary>
     /// Minimum and maximum timer periods, as a pair of ints.

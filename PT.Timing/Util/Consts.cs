@@ -1,3 +1,5 @@
+using System;
+
 namespace PT.Timing.Util
 {
     public static class Consts
@@ -5,6 +7,6 @@ namespace PT.Timing.Util
         /// <summary>
         /// 10,000,000 ticks per second, matching TimeSpan's 100-nanosecond tick.
         /// </summary>
-        public const long TicksPerSecond = 10000000L;
+        public const long TicksPerSecond = TimeSpan.TicksPerSecond;
     }
 }
