@@ -61,29 +61,29 @@ namespace PT.Timing
         /// <summary>
         /// Determine if this click occurred and calculate the time at which it occured.
         /// </summary>
-        /// <param name="m">The metronome providing the timing state.</param>
+        /// <param name="metronome">The metronome providing the timing state.</param>
         /// <returns>ClickResult.NoClick if no click.</returns>
-        internal ClickResult CalcClick(Metronome m)
+        internal ClickResult CalcClick(Metronome metronome)
         {
             // A negative LastClickTime fires immediately at the current tick time.
             if (LastClickTime < 0)
             {
                 // LastClickTime < 0 indicates that this click has yet to occur.
                 // Thus, this is a click.
-                clickResult.ActualTime = m.State.Time;
+                clickResult.ActualTime = metronome.State.Time;
                 return clickResult;
             }
 
             // A fraction of the bar. For example, at 60 bpm in 4/4 with 1/4, this is 4 beats × 1/4
             // = 1 beat.
             long noteDurationTicks =
-                m.BarDuration*noteDuration.Numerator/noteDuration.Denominator;
+                metronome.BarDuration*noteDuration.Numerator/noteDuration.Denominator;
 
             // The next click is scheduled from the previous scheduled time, not from the tick
             // time, so timer jitter does not accumulate.
-            long cur = LastClickTime + noteDurationTicks;
+            long nextClickTime = LastClickTime + noteDurationTicks;
 
-            if (m.State.Time < cur)
+            if (metronome.State.Time < nextClickTime)
             {
                 // No click yet.
                 return ClickResult.NoClick;
@@ -91,12 +91,12 @@ namespace PT.Timing
             else
             {
                 // A click has occurred.
-                clickResult.ActualTime = cur;
+                clickResult.ActualTime = nextClickTime;
 
                 // The code should never skip a click, even if it has overhead.
                 // If we did skip clicks we'd have to count the number of clicks that occurred
                 // and return them all.
-                if ((cur + noteDurationTicks) < m.State.Time)
+                if ((nextClickTime + noteDurationTicks) < metronome.State.Time)
                 {
                     // Thrown when more than one full interval has passed since the due time. It
                     // propagates out of the timer tick.
